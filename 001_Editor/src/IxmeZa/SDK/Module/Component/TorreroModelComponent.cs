@@ -1,0 +1,6 @@
+namespace IxmeZa.SDK.Module.Component
+{
+    public class TorreroModelComponent : TorreroBaseComponent
+    {
+    }
+}
