@@ -414,11 +414,11 @@ namespace UnityEditor
 
         public SerializedProperty GetArrayElementAtIndex(int i) => new SerializedProperty(owner, member, i);
 
-        public void DeleteArrayElementAtIndex(int i) => Resize(Elements().Where((e, n) => n != i));
+        public void DeleteArrayElementAtIndex(int i) => SetElements(Elements().Where((e, n) => n != i));
 
-        public void InsertArrayElementAtIndex(int i) => Resize(Elements().Take(i).Append(null).Concat(Elements().Skip(i)));
+        public void InsertArrayElementAtIndex(int i) => SetElements(Elements().Take(i).Append(null).Concat(Elements().Skip(i)));
 
-        void Resize(IEnumerable<Object> items)
+        internal void SetElements(IEnumerable<Object> items)
         {
             var list = items.ToList();
             var array = Array.CreateInstance(objectType, list.Count);
@@ -473,7 +473,7 @@ namespace UnityEditor
             set
             {
                 active = value;
-                Console.WriteLine("[Selection] " + value?.name);
+                Console.WriteLine($"[Selection] {value?.name} at {value?.transform.position}");
             }
         }
     }

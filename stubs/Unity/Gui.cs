@@ -124,7 +124,13 @@ namespace UnityEngine
     public static class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] options) => Console.WriteLine("[Label] " + text);
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Label(text);
+        /// <summary>A red or green value (over or within a limit) is marked as such.</summary>
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
+        {
+            var color = style.normal.textColor;
+            string mark = color.Equals(Color.red) ? ":red" : color.Equals(Color.green) ? ":green" : "";
+            Console.WriteLine($"[Label{mark}] {text}");
+        }
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
@@ -219,6 +225,8 @@ namespace UnityEditor
         {
             if (property.isArray)
             {
+                // an array takes a comma-separated list of asset paths
+                if (HostInput.TryGet(label.text, out string paths)) property.SetElements(paths.Split(',').Select(p => AssetDatabase.LoadAssetAtPath(p.Trim(), property.objectType)));
                 Console.WriteLine($"[Field] {label.text} = [{string.Join(", ", property.Elements().Select(HostInput.Show))}]");
                 return false;
             }
