@@ -40,6 +40,7 @@ namespace IxmeZa.SDK.Editor
         {
             get
             {
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("IXMEZA_API_DOMAIN_URL"))) return Environment.GetEnvironmentVariable("IXMEZA_API_DOMAIN_URL");
                 string domainUrl = "https://qa.platform.example"; ;
                 switch (ENV)
                 {
