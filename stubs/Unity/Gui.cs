@@ -210,7 +210,7 @@ namespace UnityEditor
         public static bool DropdownButton(Rect position, GUIContent content, FocusType focusType)
         {
             Console.WriteLine("[Dropdown] " + content.text);
-            return HostInput.Clicked(content.text);
+            return HostInput.Clicked(content.text ?? "");
         }
     }
 

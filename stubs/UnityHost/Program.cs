@@ -1,11 +1,12 @@
 // Stand-in for the Unity Editor program: it loads the SDK's editor assembly into a creator project,
 // runs the [InitializeOnLoad] classes, opens a scene, then runs the steps of the command line:
-// batch methods, menu items, inspectors and GUI passes with queued clicks and field values.
+// batch methods, menu items, inspectors and GUI passes with queued clicks and field values. After
+// each step it pumps EditorApplication.update and what was posted to the main thread.
 //
 //   UnityHost -projectPath DIR [-openScene PATH] [steps]
 //   -executeMethod Type.Method   run a static method (as Unity's batch mode)
-//   -menu "IxmeZa/Login"         run a [MenuItem]
-//   -inspect ASSETPATH           open that asset's [CustomEditor]
+//   -menu "IxmeZa/Login"         run a [MenuItem], then one GUI pass
+//   -inspect ASSETPATH           open that asset's [CustomEditor], then one GUI pass
 //   -click "Label"               one GUI pass in which that button, toggle or dropdown is clicked
 //   -set "Label=Value"           one GUI pass in which that field takes the value (an asset path for object fields)
 //   -select "Item"               the item a dropdown menu picks when it opens
@@ -111,8 +112,9 @@ namespace UnityHost
                     case "-executeMethod": ExecuteMethod(value); break;
                     case "-menu":
                         if (!EditorApplication.ExecuteMenuItem(value)) Console.WriteLine("[Host] no menu item " + value);
+                        GuiPass(); // a window that opened is drawn before any input reaches it
                         break;
-                    case "-inspect": Inspect(value); break;
+                    case "-inspect": Inspect(value); GuiPass(); break;
                     case "-click": HostInput.Click = value; GuiPass(); break;
                     case "-set":
                         int eq = value.IndexOf('=');
@@ -121,11 +123,18 @@ namespace UnityHost
                         GuiPass();
                         break;
                 }
+                Pump(context);
             }
             Console.WriteLine("== result");
             GuiPass();
+            Pump(context);
+            AssetDatabase.SaveAssets();
+            PlayerPrefs.Save();
+        }
 
-            // Pump EditorApplication.update and the main-thread context until nothing is pending.
+        /// <summary>Pumps EditorApplication.update and the main-thread context until nothing is pending, as the editor does between inputs.</summary>
+        static void Pump(MainThreadContext context)
+        {
             var deadline = DateTime.UtcNow.AddSeconds(120);
             while (DateTime.UtcNow < deadline)
             {
@@ -138,9 +147,6 @@ namespace UnityHost
                 if (EditorApplication.update == null && context.Idle) break;
                 Thread.Sleep(10);
             }
-
-            AssetDatabase.SaveAssets();
-            PlayerPrefs.Save();
         }
 
         static void ExecuteMethod(string typeAndMethod)
