@@ -162,7 +162,6 @@ namespace UnityEditor.AddressableAssets.Build
     public class AddressablesPlayerBuildResult
     {
         public string Error;
-        public string OutputPath;
     }
 
     public interface IDataBuilder
@@ -237,7 +236,7 @@ namespace UnityEditor.AddressableAssets.Build.DataBuilders
                 Directory.CreateDirectory("Library/com.unity.addressables");
                 File.WriteAllText("Library/com.unity.addressables/buildlayout.txt", layout.ToString());
             }
-            return new AddressablesPlayerBuildResult { OutputPath = output };
+            return new AddressablesPlayerBuildResult();
         }
     }
 }

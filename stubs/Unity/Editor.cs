@@ -307,7 +307,6 @@ namespace UnityEditor
         internal string title;
 
         public Vector2 minSize;
-        public Rect position = new Rect(0, 0, Screen.width, Screen.height);
 
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title, true);
 

@@ -96,7 +96,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler;
         public DownloadHandler downloadHandler = new DownloadHandler();
         public Result result { get; private set; } = Result.InProgress;
-        public long responseCode { get; private set; }
         public bool isDone => result != Result.InProgress;
         public float uploadProgress => isDone ? 1f : 0f;
         public ulong uploadedBytes => isDone && uploadHandler != null ? (ulong)uploadHandler.data.Length : 0;
@@ -145,7 +144,6 @@ namespace UnityEngine.Networking
                     else message.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
                 using var response = client.Send(message);
-                responseCode = (long)response.StatusCode;
                 downloadHandler.text = response.Content.ReadAsStringAsync().Result;
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
             }

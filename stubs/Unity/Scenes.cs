@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
 {
     public class SceneData
     {
-        public string path = "";
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 
@@ -23,8 +22,6 @@ namespace UnityEngine.SceneManagement
         internal SceneData data;
 
         public bool isLoaded => data != null;
-        public string path => data?.path;
-        public string name => Path.GetFileNameWithoutExtension(data?.path ?? "");
 
         public GameObject[] GetRootGameObjects() => data?.roots.ToArray() ?? new GameObject[0];
     }
@@ -46,7 +43,7 @@ namespace UnityEditor.SceneManagement
         /// <summary>Loads the scene file and makes it the active scene.</summary>
         public static Scene OpenScene(string scenePath)
         {
-            var data = new SceneData { path = scenePath };
+            var data = new SceneData();
             SceneManager.SetActive(data);
             string text = File.ReadAllText(scenePath);
             var json = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace IxmeZa.Tests
 {
+    [Collection("Console")]
     public class CodeInspectionLibraryTests
     {
         static InspectionRule Rule(string id, string pattern, string type) =>

@@ -78,6 +78,9 @@ namespace IxmeZa.Tests
 
             host.ApiUrl = "http://127.0.0.1:9";
             Assert.Contains("[Dialog] Error: Failed to download version information.", host.Run("-menu", "IxmeZa/Check for Updates"));
+
+            host.Write("ProjectSettings/ProjectSettings.asset", "PlayerSettings:\n  productName: torrero-land-sdk\n");
+            Assert.DoesNotContain("[Dialog]", host.Run("-menu", "IxmeZa/Check for Updates"));
         }
 
         [Fact]
