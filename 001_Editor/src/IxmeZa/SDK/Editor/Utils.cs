@@ -56,6 +56,7 @@ namespace IxmeZa.SDK.Editor
 
         public static async void GetTokenRequest(string apiKey)
         {
+            API_DOMAIN_URL = GlobalConfig.API_DOMAIN_URL;
             authLink = API_DOMAIN_URL + "/vr/api/v1/cms/creator-auths";
             UnityWebRequest request = UnityWebRequest.Get(authLink);
             request.SetRequestHeader("X-API-KEY", apiKey);
@@ -599,6 +600,7 @@ namespace IxmeZa.SDK.Editor
         
         public static void UploadProcess()
         {
+            API_DOMAIN_URL = GlobalConfig.API_DOMAIN_URL;
             Debug.LogWarning(AssetDatabase.GetAssetPath(ConfigWindow.textureAsset));
             templateConfig = ConfigWindow.GetTemplateConfig();
             envConfig = ConfigWindow.GetEnvConfig();
