@@ -51,13 +51,15 @@ namespace IxmeZa.Tests
             host.Run("-menu", "IxmeZa/Config", "-set", "Scene=Assets/Scenes/DemoPark.unity",
                 "-set", "Assembly Definition=Assets/CustomScripts/IxmeZaCustomScripts.asmdef",
                 "-set", "Preview Image=Assets/Images/Preview.png", "-click", "Add animation clip",
-                "-set", "Animation Clip 1=Assets/Animations/Wave.anim", "-set", "User Per Room=45", "-click", "Mute");
+                "-set", "Animation Clip 1=Assets/Animations/Wave.anim", "-set", "User Per Room=45", "-set", "Mute=true");
 
             var template = JObject.Parse(host.Read("Assets/TempData/TemplateConfig.asset"))["fields"];
             Assert.Equal("Assets/Scenes/DemoPark.unity", (string)template["sceneAsset"]);
             Assert.Equal("Assets/Images/Preview.png", (string)template["textureAsset"]);
             Assert.Equal("Assets/Animations/Wave.anim", (string)template["animationClipAssets"][0]);
-            Assert.Equal(30, (int)JObject.Parse(host.Read("Assets/TempData/EnvConfig.asset"))["fields"]["userPerRoom"]);
+            var env = JObject.Parse(host.Read("Assets/TempData/EnvConfig.asset"))["fields"];
+            Assert.Equal(30, (int)env["userPerRoom"]);
+            Assert.True((bool)env["mute"]);
 
             string output = host.Run("-menu", "IxmeZa/Config");
             Assert.Contains("[Field] Assembly Definition = Assets/CustomScripts/IxmeZaCustomScripts.asmdef", output);
