@@ -453,8 +453,7 @@ namespace UnityEditor
                 AssetDatabase.Refresh();
                 return true;
             }
-            var method = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            var method = LoadedTypes.All.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .FirstOrDefault(m => m.GetCustomAttribute<MenuItem>()?.menuItem == menuItemPath);
             if (method == null) return false;
             method.Invoke(null, null);

@@ -76,11 +76,8 @@ namespace UnityEngine
         public Transform transform { get; }
         internal readonly List<Component> components = new List<Component>();
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, null)
         {
-            this.name = name;
-            transform = new Transform { gameObject = this };
-            components.Add(transform);
             SceneManager.GetActiveScene().data.roots.Add(this);
         }
 
@@ -245,6 +242,15 @@ namespace UnityEngine
 
         public static string ToJson(object obj, bool prettyPrint) =>
             JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, FieldsOnly);
+    }
+}
+
+namespace UnityStandIn
+{
+    /// <summary>Every type of the loaded assemblies: the engine's, the editor code's and the project's.</summary>
+    internal static class LoadedTypes
+    {
+        public static IEnumerable<Type> All => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes());
     }
 }
 

@@ -86,8 +86,7 @@ namespace UnityEditor.SceneManagement
                 go.transform.eulerAngles = Vec((JArray)o["rotation"]);
                 foreach (JObject c in o["components"] ?? new JArray())
                 {
-                    var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-                        .First(t => t.Name == (string)c["type"] && typeof(Component).IsAssignableFrom(t));
+                    var type = UnityStandIn.LoadedTypes.All.First(t => t.Name == (string)c["type"] && typeof(Component).IsAssignableFrom(t));
                     var component = go.AddComponent(type);
                     foreach (var p in c)
                     {

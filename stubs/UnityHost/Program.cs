@@ -153,8 +153,7 @@ namespace UnityHost
         {
             int dot = typeAndMethod.LastIndexOf('.');
             string typeName = typeAndMethod.Substring(0, dot);
-            var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-                .First(t => t.FullName == typeName || t.Name == typeName);
+            var type = LoadedTypes.All.First(t => t.FullName == typeName || t.Name == typeName);
             type.GetMethod(typeAndMethod.Substring(dot + 1), BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 .Invoke(null, null);
         }
@@ -163,8 +162,7 @@ namespace UnityHost
         {
             var asset = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(assetPath)
                 ?? throw new FileNotFoundException("No asset at " + assetPath);
-            var editorType = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-                .FirstOrDefault(t => t.GetCustomAttribute<CustomEditor>()?.inspectedType == asset.GetType()) ?? typeof(Editor);
+            var editorType = LoadedTypes.All.FirstOrDefault(t => t.GetCustomAttribute<CustomEditor>()?.inspectedType == asset.GetType()) ?? typeof(Editor);
             var inspector = (Editor)ScriptableObject.CreateInstance(editorType);
             inspector.target = asset;
             editorType.GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(inspector, null);
