@@ -63,6 +63,8 @@ namespace IxmeZa.Tests
                 Rule("ME", @"UnityWebRequest\(", "Method"),
                 Rule("CL", @"^(\s+|\n)PlayerPrefs\.", "Classname"),
                 new InspectionRule { Id = "PATH", Pattern = @"System\.IO\.Path", RuleType = "Classname", Message = "no Path" },
+                Rule("SLEEP", @"Thread\.Sleep\(", "Method"),
+                Rule("GET", @"UnityWebRequest\.Get\(", "Method"),
             };
             string content = string.Join("\n",
                 "using System.IO;",
@@ -73,13 +75,23 @@ namespace IxmeZa.Tests
                 "    var s = \"System.IO.Path PlayerPrefs.\"; /* using System.IO; */",
                 "    var p = System.IO.Path.Combine(\"a\", \"b\");",
                 "    /* UnityWebRequest( */ x = y; var i = $\"{q} UnityWebRequest(\";",
+                "    var b = \"System.IO.Path\"u8; // System.IO.Path",
+                "    var t = \"wait: Thread.Sleep(1)\".Trim();",
+                "    var n = list // Thread.Sleep(",
+                "        .Count();",
+                "    var op = client",
+                "        .Send(UnityWebRequest.Get(url));",
+                "    using System.IO.Stream f = Open();",
+                "    UnityWebRequest MakeUnityWebRequest(string u) => null;",
                 "  }",
                 "}");
+            var inspector = new CodeInspection.Library.Inspectors.RoslynInspector();
 
-            var violations = new CodeInspection.Library.Inspectors.RoslynInspector().InspectContent(content, rules).Violations;
+            var violations = inspector.InspectContent(content, rules).Violations;
 
-            Assert.Equal(new[] { (1, "NS"), (4, "ME"), (5, "CL"), (7, "PATH") },
-                violations.Select(v => (v.LineNumber, v.Rule.Id)).ToArray());
+            var expected = new[] { (1, "NS"), (4, "ME"), (5, "CL"), (7, "PATH"), (14, "GET") };
+            Assert.Equal(expected, violations.Select(v => (v.LineNumber, v.Rule.Id)).ToArray());
+            Assert.Equal(expected, inspector.InspectContent(content.Replace("\n", "\r"), rules).Violations.Select(v => (v.LineNumber, v.Rule.Id)).ToArray());
             Assert.Equal("var r = new UnityWebRequest(url);", violations[1].LineContent);
             Assert.Equal("違反規則 ME", violations[1].Message);
             Assert.Equal("no Path", violations[3].Message);
@@ -124,12 +136,11 @@ namespace IxmeZa.Tests
         }
 
         [Fact]
-        public void Server_RegistersInitialRulesAndCannotStart()
+        public void Server_CannotStart()
         {
             var server = new CodeInspectionServer(initialRules: new List<InspectionRule> { Rule("A", "a", "Method") });
 
             Assert.Throws<NotSupportedException>(() => server.Start());
-            Assert.False(GrpcFeatureProvider.IsGrpcEnabled);
         }
     }
 

@@ -8,11 +8,12 @@ using CodeInspection.Library.Models;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Text;
 
 namespace CodeInspection.Library.Inspectors
 {
     /// <summary>
-    /// Roslyn 檢查器，解析 C# 語法樹，只檢查程式碼本身（不含註解與字串內容）
+    /// Roslyn 檢查器，解析 C# 語法樹，只檢查代碼本身（不含註解與字串內容）
     /// </summary>
     public class RoslynInspector : ICodeInspector
     {
@@ -50,31 +51,66 @@ namespace CodeInspection.Library.Inspectors
                 return result;
             }
 
+            // 解析語法樹，並取得去除註解與字串後的代碼（位置與原文相同）
             SyntaxTree tree = CSharpSyntaxTree.ParseText(content);
             SyntaxNode root = tree.GetRoot();
             var sourceLines = tree.GetText().Lines;
-            int LineOf(SyntaxNode node) => tree.GetLineSpan(node.Span).StartLinePosition.Line;
+            string blanked = BlankCommentsAndStrings(root, content);
 
-            // 每種規則類型要比對的 (行號, 程式碼文字)
+            // Namespace 規則比對 using 指示詞
             var usings = root.DescendantNodes().OfType<UsingDirectiveSyntax>()
-                .Select(u => (LineOf(u), u.ToString())).ToList();
+                .Select(u => (u.SpanStart, u.ToString())).ToList();
+
+            // Method 規則比對呼叫與建構：從被呼叫者開頭到其左括號的代碼
             var calls = new List<(int, string)>();
             foreach (var node in root.DescendantNodes())
             {
-                if (node is InvocationExpressionSyntax call) calls.Add((LineOf(node), call.Expression + "("));
-                if (node is ObjectCreationExpressionSyntax creation) calls.Add((LineOf(node), creation.Type + "("));
+                if (node is InvocationExpressionSyntax call)
+                {
+                    int start = call.Expression.SpanStart;
+                    calls.Add((start, blanked.Substring(start, call.ArgumentList.OpenParenToken.Span.End - start)));
+                }
+                if (node is ObjectCreationExpressionSyntax creation)
+                {
+                    int start = creation.Type.SpanStart;
+                    if (creation.ArgumentList != null)
+                    {
+                        calls.Add((start, blanked.Substring(start, creation.ArgumentList.OpenParenToken.Span.End - start)));
+                    }
+                    else
+                    {
+                        calls.Add((start, blanked.Substring(start, creation.Type.Span.Length) + "("));
+                    }
+                }
             }
-            var lines = BlankCommentsAndStrings(root, content).Split('\n').Select((line, index) => (index, line)).ToList();
 
+            // 其他規則比對每一行
+            var lines = new List<(int, string)>();
+            foreach (var line in blanked.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None))
+            {
+                lines.Add((sourceLines[lines.Count].Start, line));
+            }
+
+            // 違規記在比對到的那一行，每行每條規則只記一次
             var found = new SortedSet<(int line, int rule)>();
             for (int r = 0; r < rules.Count; r++)
             {
-                var targets = rules[r].RuleType == "Namespace" ? usings : rules[r].RuleType == "Method" ? calls : lines;
-                foreach (var (line, code) in targets)
+                var targets = lines;
+                if (rules[r].RuleType == "Namespace")
                 {
-                    if (Regex.IsMatch(code, rules[r].Pattern))
+                    targets = usings;
+                }
+                else if (rules[r].RuleType == "Method")
+                {
+                    targets = calls;
+                }
+
+                foreach (var (start, code) in targets)
+                {
+                    Match match = Regex.Match(code, rules[r].Pattern);
+                    if (match.Success)
                     {
-                        found.Add((line, r));
+                        found.Add((sourceLines.GetLineFromPosition(start + match.Index).LineNumber, r));
                     }
                 }
             }
@@ -95,19 +131,23 @@ namespace CodeInspection.Library.Inspectors
         }
 
         /// <summary>
-        /// 將註解與字串內容換成空白，保留換行，使行號不變
+        /// 將註解與字串內容換成空白，保留換行，使行號與位置不變
         /// </summary>
         private static string BlankCommentsAndStrings(SyntaxNode root, string content)
         {
             var chars = new StringBuilder(content);
-            void Blank(Microsoft.CodeAnalysis.Text.TextSpan span)
+            void Blank(TextSpan span)
             {
                 for (int i = span.Start; i < span.End; i++)
                 {
-                    if (chars[i] != '\n' && chars[i] != '\r') chars[i] = ' ';
+                    if (chars[i] != '\n' && chars[i] != '\r')
+                    {
+                        chars[i] = ' ';
+                    }
                 }
             }
 
+            // 註解
             foreach (var trivia in root.DescendantTrivia(descendIntoTrivia: true))
             {
                 if (trivia.IsKind(SyntaxKind.SingleLineCommentTrivia) || trivia.IsKind(SyntaxKind.MultiLineCommentTrivia)
@@ -117,17 +157,19 @@ namespace CodeInspection.Library.Inspectors
                 }
             }
 
+            // 字串與字元（含 UTF-8 字串）
             foreach (var token in root.DescendantTokens())
             {
                 if (token.IsKind(SyntaxKind.StringLiteralToken) || token.IsKind(SyntaxKind.CharacterLiteralToken)
                     || token.IsKind(SyntaxKind.InterpolatedStringTextToken) || token.IsKind(SyntaxKind.SingleLineRawStringLiteralToken)
-                    || token.IsKind(SyntaxKind.MultiLineRawStringLiteralToken))
+                    || token.IsKind(SyntaxKind.MultiLineRawStringLiteralToken) || token.IsKind(SyntaxKind.Utf8StringLiteralToken)
+                    || token.IsKind(SyntaxKind.Utf8SingleLineRawStringLiteralToken) || token.IsKind(SyntaxKind.Utf8MultiLineRawStringLiteralToken))
                 {
                     Blank(token.Span);
                 }
             }
 
-            return chars.ToString().Replace("\r", "");
+            return chars.ToString();
         }
     }
 }
