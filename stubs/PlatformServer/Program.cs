@@ -48,10 +48,16 @@ app.MapGet("/vr/api/v1/cms/creator-auths", (HttpRequest request) =>
     return Json(new { data = new[] { new { attributes = new { jwt, expiredTime = (string)creator["expiredTime"], userId = (string)creator["userId"] } } } });
 });
 
-app.MapPost("/vr/api/v1/cms/graphql", (HttpRequest request) =>
+app.MapPost("/vr/api/v1/cms/graphql", async (HttpRequest request) =>
 {
     if (Creator(request) == null) return Error(401, "Invalid token");
-    var templates = Data()["templates"].AsArray().Where(t => !((string)t["name"]).EndsWith("scene-test"));
+    // the filters that the posted query names
+    string query = (string)(await JsonNode.ParseAsync(request.Body))?["query"] ?? "";
+    var endsWith = Regex.Match(query, @"name:\s*\{\s*not:\s*\{\s*endsWith:\s*""([^""]*)""");
+    var isCreator = Regex.Match(query, @"isCreator:\s*\{\s*eq:\s*(true|false)");
+    var templates = Data()["templates"].AsArray()
+        .Where(t => !endsWith.Success || !((string)t["name"]).EndsWith(endsWith.Groups[1].Value))
+        .Where(t => !isCreator.Success || t["isCreator"] == null || (bool)t["isCreator"] == bool.Parse(isCreator.Groups[1].Value));
     return Json(new { data = new { templates } });
 });
 

@@ -181,6 +181,16 @@ namespace UnityEditor
                     foreach (var f in Directory.GetFiles(path, "*", option)) files.Add(f.Replace('\\', '/'));
                 }
             }
+            // with IncludeDependencies, also the existing assets that an exported asset's fields name by path
+            var pending = new Queue<string>(flags.HasFlag(ExportPackageOptions.IncludeDependencies) ? files : Enumerable.Empty<string>());
+            while (pending.Count > 0)
+            {
+                if (!(LoadAssetAtPath(pending.Dequeue(), typeof(ScriptableObject)) is ScriptableObject asset)) continue;
+                foreach (var value in AssetJson.Serialize(asset).SelectTokens("fields..*").OfType<JValue>())
+                {
+                    if (value.Value is string named && File.Exists(named) && files.Add(named)) pending.Enqueue(named);
+                }
+            }
             using (var gzip = new GZipStream(File.Create(fileName), CompressionLevel.Optimal))
             using (var tar = new TarWriter(gzip))
             {

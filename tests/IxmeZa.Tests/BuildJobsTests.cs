@@ -93,12 +93,14 @@ namespace IxmeZa.Tests
             source.Run("-executeMethod", "AddressableTestManager.AddressableExportProcess");
             var target = new UnityHostRunner();
             Directory.Delete(target.PathOf("Assets/CustomScripts"), true);
+            Directory.Delete(target.PathOf("Assets/Animations"), true);
             File.Copy(source.PathOf("Assets/IxmeZaExportPackage.unitypackage"), target.PathOf("Assets/IxmeZaExportPackage.unitypackage"));
 
             string output = target.Run("-executeMethod", "AddressableTestManager.AddressableImportProcess");
 
             Assert.Contains("[Dialog] Notification: Import Package done!", output);
             Assert.True(File.Exists(target.PathOf("Assets/CustomScripts/Spinner.cs")));
+            Assert.True(File.Exists(target.PathOf("Assets/Animations/Wave.anim")));
             Assert.Equal("Park", (string)JObject.Parse(target.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"]["templateName"]);
         }
     }

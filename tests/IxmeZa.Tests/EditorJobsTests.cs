@@ -106,7 +106,7 @@ namespace IxmeZa.Tests
         }
 
         [Fact]
-        public void SceneMonitor_ShowsTheSceneAgainstItsLimits()
+        public void SceneMonitor_ShowsTheSceneAgainstItsLimitsAndTestRefusesItOverThem()
         {
             var host = new UnityHostRunner();
             host.Write("Assets/Scenes/Heavy.unity", "{\"objects\":[{\"name\":\"Big\",\"components\":[" +
@@ -121,6 +121,14 @@ namespace IxmeZa.Tests
             Assert.Contains("[Label:red] 700.0", output);
             Assert.Contains("[Label:red] Yes", output);
             Assert.Contains("[Label:green] 0", output);
+
+            host.Write("Assets/Scenes/Big.unity", "{\"objects\":[{\"name\":\"Wall\",\"components\":[{\"type\":\"MeshRenderer\",\"materials\":[{\"name\":\"Huge\"," +
+                "\"textures\":{\"_MainTex\":{\"name\":\"huge\",\"width\":8192,\"height\":8192,\"format\":\"RGBA32\",\"mipmapCount\":14}}}]}]}]}");
+            host.Write("Assets/TempData/TemplateConfig.asset", "{\"type\":\"IxmeZa.SDK.Editor.TemplateConfig\",\"fields\":{" +
+                "\"sceneAsset\":\"Assets/Scenes/Big.unity\",\"textureAsset\":\"Assets/Images/Preview.png\",\"tid\":7}}");
+            output = host.Run("-openScene", "Assets/Scenes/Big.unity", "-click", "Test in Sandbox");
+            Assert.Contains("[Label:red] 341.3", output);
+            Assert.Contains("[Dialog] Notification: Your scene does not meet the specifications", output);
         }
 
         [Fact]

@@ -55,10 +55,11 @@ namespace IxmeZa.Tests
             var host = LoggedIn(server);
             string token = (string)JObject.Parse(host.Read("Library/PlayerPrefs.json"))["login-token"];
 
-            string output = host.Run("-menu", "IxmeZa/Config", "-click", "", "-select", "DemoPark", "-click", "Refresh", "-click", "Create");
+            string output = host.Run("-menu", "IxmeZa/Config", "-click", "", "-select", "DemoPark", "-click", "Refresh", "-click", "DemoPark", "-click", "Create");
 
             Assert.Contains("[Menu] MuseumHall", output);
-            Assert.Single(System.Text.RegularExpressions.Regex.Matches(output.Split("== -click Refresh")[0], @"\[Menu\] DemoPark"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(output.Split("== -click Refresh")[1], @"\[Menu\] DemoPark"));
+            Assert.Equal(7, (int)JObject.Parse(host.Read("Assets/TempData/TemplateConfig.asset"))["fields"]["tid"]);
             Assert.Contains("Selected: 7\nSelected: Park\nSelected: DemoPark", output.Replace("\r", ""));
             Assert.Contains($"[OpenURL] {server.Url}/creator/index.html?token={token}", output);
             Assert.Contains("[Dropdown] DemoPark", output.Split("== result")[1]);

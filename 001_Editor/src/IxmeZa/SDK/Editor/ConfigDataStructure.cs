@@ -278,7 +278,7 @@ namespace IxmeZa.SDK.Editor
 
                 while (mipLevel <= mipMapCount)
                 {
-                    totalSizeBytes += (width * height * bitsPerPixel) / 8;
+                    totalSizeBytes += (int)((long)width * height * bitsPerPixel / 8);
                     width = width / 2;
                     height = height / 2;
                     mipLevel++;

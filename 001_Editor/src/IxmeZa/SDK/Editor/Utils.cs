@@ -215,6 +215,7 @@ namespace IxmeZa.SDK.Editor
                 {
                     WarningLogEditor.ShowNote("Token is expired");
                     LogoutFunc();
+                    return;
                 }
             }
 
@@ -222,6 +223,7 @@ namespace IxmeZa.SDK.Editor
             
             request.SendWebRequest().completed += obj =>
             {
+                menu = new GenericMenu();
                 var json = JObject.Parse(request.downloadHandler.text);
                 JArray jsonArray = (JArray)json["data"]["templates"];
                 for (int i = 0; i < jsonArray.Count; i++)
@@ -290,6 +292,7 @@ namespace IxmeZa.SDK.Editor
             templateConfig.templateName = templateName;
             templateConfig.tid = tid;
             templateConfig.sceneName = sceneName;
+            EditorUtility.SetDirty(templateConfig);
             Debug.Log("Selected: " + tid);
             Debug.Log("Selected: " + templateName);
             Debug.Log("Selected: " + sceneName);
