@@ -87,7 +87,7 @@ namespace UnityEditor.AddressableAssets.Settings
 
     public class AddressableAssetSettings : ScriptableObject
     {
-        public enum ModificationEvent { GroupAdded, GroupRemoved, EntryMoved }
+        public enum ModificationEvent { EntryMoved }
 
         public AddressableAssetProfileSettings profileSettings = new AddressableAssetProfileSettings();
         public string activeProfileId;

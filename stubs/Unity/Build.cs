@@ -12,9 +12,9 @@ using UnityEngine;
 
 namespace UnityEditor
 {
-    public enum BuildTarget { StandaloneWindows64 = 19, WebGL = 20 }
+    public enum BuildTarget { StandaloneWindows64, WebGL }
 
-    public enum BuildTargetGroup { Standalone = 1, WebGL = 25 }
+    public enum BuildTargetGroup { Standalone, WebGL }
 
     public enum BuildAssetBundleOptions { None = 0 }
 

@@ -56,7 +56,7 @@ namespace UnityEditor
     public enum ImportAssetOptions { Default = 0, ForceUpdate = 1 }
 
     [Flags]
-    public enum ExportPackageOptions { Default = 0, Interactive = 1, Recurse = 2, IncludeDependencies = 4, IncludeLibraryAssets = 8 }
+    public enum ExportPackageOptions { Default = 0, Recurse = 2, IncludeDependencies = 4 }
 
     public static class AssetDatabase
     {
@@ -106,8 +106,7 @@ namespace UnityEditor
 
         static int ReadInt(byte[] b, int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
 
-        internal static Type FindType(string fullName) =>
-            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).First(t => t != null);
+        internal static Type FindType(string fullName) => LoadedTypes.All.First(t => t.FullName == fullName);
 
         static void Register(Object asset, string path)
         {
@@ -499,7 +498,7 @@ namespace UnityEditor
         {
             var go = new GameObject("SceneCamera", null);
             go.transform.position = cameraPosition;
-            camera = go.AddComponent<Camera>();
+            camera = (Camera)go.AddComponent(typeof(Camera));
             lastActiveSceneView = this;
         }
 

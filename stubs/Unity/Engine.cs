@@ -100,8 +100,6 @@ namespace UnityEngine
             return component;
         }
 
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var found = components.OfType<T>().ToList();
@@ -205,7 +203,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width => 600;
-        public static int height => 450;
     }
 
     /// <summary>Kept in Library/PlayerPrefs.json of the project.</summary>

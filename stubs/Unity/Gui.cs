@@ -59,7 +59,7 @@ namespace UnityEngine
 
     public enum TextAnchor { MiddleLeft, MiddleRight }
 
-    public enum FocusType { Keyboard, Passive }
+    public enum FocusType { Keyboard }
 
     public class GUIContent
     {
@@ -123,7 +123,6 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static void Label(string text, params GUILayoutOption[] options) => Console.WriteLine("[Label] " + text);
         /// <summary>A red or green value (over or within a limit) is marked as such.</summary>
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
         {

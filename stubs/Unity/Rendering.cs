@@ -96,7 +96,6 @@ namespace UnityEngine
     public enum AudioClipLoadType
     {
         DecompressOnLoad,
-        CompressedInMemory,
         Streaming
     }
 
@@ -133,8 +132,6 @@ namespace UnityEngine
         internal string path;
 
         public string text => File.ReadAllText(path);
-
-        public byte[] bytes => File.ReadAllBytes(path);
     }
 }
 

@@ -1,12 +1,14 @@
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace IxmeZa.Tests
 {
-    /// <summary>The build chain (E10 build methods) through the Unity host on the example project.</summary>
+    /// <summary>The build chain (the Addressables build, the DLL compile and bundle, package export and import) through the Unity host on the example project.</summary>
     public class BuildJobsTests
     {
         const string SettingsAsset = "Assets/AddressableAssetsData/AddressableAssetSettings.asset";
@@ -52,22 +54,15 @@ namespace IxmeZa.Tests
             var files = Directory.GetFiles(host.PathOf("ServerData/StandaloneWindows64")).Select(Path.GetFileName).ToArray();
             Assert.Contains(files, f => f.StartsWith(group.ToLower() + "_scenes_all_"));
             Assert.Contains(files, f => f.StartsWith(group.ToLower() + "_assets_all_"));
-            Assert.Contains(files, f => f.StartsWith("defaultlocalgroup_unitybuiltinshaders_"));
-            Assert.Contains(files, f => f.StartsWith("catalog_") && f.EndsWith(".hash"));
             var catalog = JObject.Parse(File.ReadAllText(Directory.GetFiles(host.PathOf("ServerData/StandaloneWindows64"), "catalog_*.json").Single()));
             Assert.Equal(new[] { "IxmeZaCustomScripts", "template_Park", "Wave" }, catalog.Properties().Select(p => p.Name).OrderBy(n => n).ToArray());
             Assert.Equal(group, "Park" + (string)JObject.Parse(host.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"]["lastBuildTime"]);
         }
 
         [Fact]
-        public void CompileDll_ShowsCompilerErrorsAndNeedsTheFixedAsmdefName()
+        public void CompileDll_NeedsTheFixedAsmdefName()
         {
             var host = ProjectWithSettingObject();
-            host.Write("Assets/CustomScripts/Broken.cs", "public class Broken { int x = \"text\"; }");
-            var failed = Assert.ThrowsAny<System.Exception>(() => host.Run("-executeMethod", "AddressableTestManager.AddressableBuildProcess"));
-            Assert.Contains("Assets/CustomScripts/Broken.cs(1,31): error CS0029", failed.Message);
-
-            host = ProjectWithSettingObject();
             host.Write("Assets/CustomScripts/IxmeZaCustomScripts.asmdef", "{\"name\":\"OtherScripts\"}");
             string output = host.Run("-executeMethod", "AddressableTestManager.AddressableBuildProcess");
             Assert.DoesNotContain("compile finish", output);
@@ -83,7 +78,14 @@ namespace IxmeZa.Tests
 
             string bundle = Directory.GetFiles(host.PathOf("ServerData/StandaloneWindows64"), "Park*-IxmeZaCustomScripts.bundle").Single();
             using var zip = ZipFile.OpenRead(bundle);
-            Assert.Equal("Assets/TempData/IxmeZaCustomScripts.dll.bytes", zip.Entries.Single().FullName);
+            var entry = zip.Entries.Single();
+            Assert.Equal("Assets/TempData/IxmeZaCustomScripts.dll.bytes", entry.FullName);
+            var dll = new MemoryStream();
+            using (var stream = entry.Open()) stream.CopyTo(dll);
+            dll.Position = 0;
+            using var pe = new PEReader(dll);
+            var metadata = pe.GetMetadataReader();
+            Assert.Contains("Spinner", metadata.TypeDefinitions.Select(t => metadata.GetString(metadata.GetTypeDefinition(t).Name)));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxmeZa.Tests
 {
-    /// <summary>E1–E3, E6 and E8–E10 through the Unity host on the example project.</summary>
+    /// <summary>Loading the editor, the Login and Config windows, the component menus, the scene monitor, the setting object inspector and the batch methods, through the Unity host on the example project.</summary>
     public class EditorJobsTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxmeZa.Tests
 {
-    /// <summary>E2–E5 and E7 through the Unity host against the platform stand-in.</summary>
+    /// <summary>Login, the template list, SDK updates, Test in the sandbox and Publish, through the Unity host against the platform stand-in.</summary>
     public class PlatformJobsTests
     {
         static UnityHostRunner LoggedIn(PlatformServerRunner server)

@@ -40,7 +40,11 @@ namespace IxmeZa.SDK.Editor
         {
             get
             {
-                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("IXMEZA_API_DOMAIN_URL"))) return Environment.GetEnvironmentVariable("IXMEZA_API_DOMAIN_URL");
+                string overrideUrl = Environment.GetEnvironmentVariable("IXMEZA_API_DOMAIN_URL");
+                if (!string.IsNullOrEmpty(overrideUrl))
+                {
+                    return overrideUrl;
+                }
                 string domainUrl = "https://qa.platform.example"; ;
                 switch (ENV)
                 {
