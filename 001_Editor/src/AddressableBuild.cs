@@ -2,7 +2,8 @@
  * Runs an Addressables player-content build from code. build() loads the settings asset from a
  * fixed path into the static settings field, switches the active profile to QA, selects the
  * packed-mode data builder and then builds. The loading step must come first because the profile
- * and builder steps read that field. It returns true only when the build reports no error.
+ * and builder steps read that field; without a settings object it returns false. It returns true
+ * only when the build reports no error.
  */
 using UnityEditor;
 using UnityEditor.AddressableAssets;
@@ -40,9 +41,9 @@ public class AddressableBuild
     }
 
     /// <summary>
-    /// The builder becomes active only when its index in DataBuilders is above 0; otherwise a
-    /// warning is logged and the builder already active is used. GenerateBuildLayout makes the
-    /// build also write a layout report.
+    /// The builder becomes active when it is in DataBuilders; otherwise a warning is logged and the
+    /// builder already active is used. GenerateBuildLayout makes the build also write a layout
+    /// report.
     /// </summary>
     static void setBuilder()
     {
@@ -50,7 +51,7 @@ public class AddressableBuild
 
         int index = settings.DataBuilders.IndexOf((ScriptableObject)dataBuilder);
 
-        if (index > 0)
+        if (index >= 0)
             settings.ActivePlayerDataBuilderIndex = index;
         else
             Debug.LogWarning($"{dataBuilder} must be added to the DataBuilders list before it can be made " +
@@ -77,14 +78,22 @@ public class AddressableBuild
     public static bool build()
     {
         getSettingsObject();
+        if (settings == null)
+        {
+            return false;
+        }
         setProfile("QA");
         setBuilder();
         bool success = buildAddressableContent();
         
-        var window = EditorWindow.GetWindow(typeof(EditorWindow), false, "Build Report", true);
-        if (window != null)
+        // Only the Build Report window is closed; GetWindow(typeof(EditorWindow)) would take any
+        // open window, or open a new one.
+        foreach (var window in Resources.FindObjectsOfTypeAll<EditorWindow>())
         {
-            window.Close();
+            if (window.titleContent.text == "Build Report")
+            {
+                window.Close();
+            }
         }
         
         return success;

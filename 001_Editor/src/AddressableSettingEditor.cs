@@ -45,7 +45,7 @@ public class AddressableSettingEditor : Editor
         EditorGUILayout.ObjectField(m_scene, new GUIContent("Build Scene"));
         EditorGUILayout.ObjectField(m_asmdef, new GUIContent("Assembly Definition"));
         EditorGUILayout.ObjectField(m_asmdefDllBytes, new GUIContent("Dll Bytes"));
-        EditorGUILayout.ObjectField(m_animationClip, new GUIContent("Animation Clip"));
+        EditorGUILayout.PropertyField(m_animationClip, new GUIContent("Animation Clip"), true);
         // Read-only here: the value is written by AddressableSettingManager.SetGroup and only
         // shown in this Inspector.
         EditorGUILayout.LabelField(new GUIContent("Last Build Time"), new GUIContent(m_lastBuildTime.stringValue));

@@ -128,20 +128,23 @@ public class AddressableSettingManager
             Debug.Log(assemblyPath);
 
             var entriesToAdds = new List<AddressableAssetEntry>();
-            AddressableAssetEntry e = settings.CreateOrMoveEntry(scenePath, group, false, false);
-            if (isTest)
+            if (scenePath!="")
             {
-                // A test build gives the scene a per-user address, for example
-                // template_42-scene-test when userId is 42, while a normal build uses template_
-                // followed by the template name.
-                e.SetAddress("template_"+PlayerPrefs.GetString("userId") + "-scene-test", true);
-            }
-            else
-            {
-                e.SetAddress("template_"+settingAsset.templateName, true);
-            }
+                AddressableAssetEntry e = settings.CreateOrMoveEntry(scenePath, group, false, false);
+                if (isTest)
+                {
+                    // A test build gives the scene a per-user address, for example
+                    // template_42-scene-test when userId is 42, while a normal build uses template_
+                    // followed by the template name.
+                    e.SetAddress("template_"+PlayerPrefs.GetString("userId") + "-scene-test", true);
+                }
+                else
+                {
+                    e.SetAddress("template_"+settingAsset.templateName, true);
+                }
 
-            entriesToAdds.Add(e);
+                entriesToAdds.Add(e);
+            }
             
             if (assemblyPath!="")
             {
@@ -160,6 +163,11 @@ public class AddressableSettingManager
                 {
                     string animationClipsPath =
                         AssetDatabase.AssetPathToGUID(AssetDatabase.GetAssetPath(settingAsset.animationClips[i]));
+                    // An empty slot has no asset, so it gets no entry
+                    if (animationClipsPath == "")
+                    {
+                        continue;
+                    }
                     AddressableAssetEntry e3 = settings.CreateOrMoveEntry(animationClipsPath, group, false, false);
                     e3.SetAddress(settingAsset.animationClips[i].name, true);
                     entriesToAdds.Add(e3);

@@ -94,17 +94,17 @@ public static class CodeInspectionManager
     }
 
     /// <summary>
-    /// Returns the project-relative path of templateConfig.scriptAsset, or null when the config or
-    /// the asset is missing; an asset that is not in the AssetDatabase yields an empty string,
-    /// which RunInspection treats the same as null.
+    /// Returns the project-relative path of templateConfig.scriptAsset, or null when the asset is
+    /// missing; an asset that is not in the AssetDatabase yields an empty string, which
+    /// RunInspection treats the same as null. A config that cannot be loaded throws, so the
+    /// inspection fails.
     /// </summary>
     private static string GetAddressableSettingObjectAsmdefPath()
     {
         IxmeZa.SDK.Editor.TemplateConfig templateConfig = ConfigWindow.GetTemplateConfig();
         if (templateConfig == null)
         {
-            Debug.LogError($"Could not get templateConfig");
-            return null;
+            throw new System.InvalidOperationException("Could not get templateConfig");
         }
 
         // 檢查是否有引用腳本資產

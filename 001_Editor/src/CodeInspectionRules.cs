@@ -45,6 +45,11 @@ public class CodeInspectionRules
             ""Message"": ""禁止直接使用System.Net命名空間，請使用安全的替代方案"",
             ""RuleType"": ""Namespace""
         },
+        {
+            ""Pattern"": ""\\bSystem\\.(Reflection|Runtime\\.InteropServices|IO|Net)\\."",
+            ""Message"": ""禁止以完整名稱使用System.Reflection、System.Runtime.InteropServices、System.IO或System.Net，請使用安全的替代方案"",
+            ""RuleType"": ""Method""
+        },
         // Unity
         {
             ""Pattern"": ""UnityWebRequest\\("",

@@ -58,7 +58,17 @@ app.MapPost("/vr/api/v1/cms/graphql", async (HttpRequest request) =>
     var templates = Data()["templates"].AsArray()
         .Where(t => !endsWith.Success || !((string)t["name"]).EndsWith(endsWith.Groups[1].Value))
         .Where(t => !isCreator.Success || t["isCreator"] == null || (bool)t["isCreator"] == bool.Parse(isCreator.Groups[1].Value));
-    return Json(new { data = new { templates } });
+    // each template in the shape that the query asks for: data[] of id and attributes
+    return Json(new { data = new { templates = new { data = templates.Select(t => new
+    {
+        id = t["id"],
+        attributes = new
+        {
+            name = t["name"],
+            scenes = new { data = t["scenes"].AsArray().Select(s => new { attributes = s }) },
+            previewImage = new { data = new { attributes = t["previewImage"] } }
+        }
+    }) } } });
 });
 
 app.MapPost("/vr/api/v1/cms/upload", async (HttpRequest request) =>

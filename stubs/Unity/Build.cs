@@ -2,6 +2,8 @@
 // bundle here is a zip of its assets' bytes) and player script compilation, which compiles each
 // .asmdef's folder of .cs files with Roslyn against this stand-in into <output>/<asmdef name>.dll.
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -71,11 +73,18 @@ namespace UnityEditor.Build.Player
         public ScriptCompilationOptions options;
     }
 
+    public struct ScriptCompilationResult
+    {
+        /// <summary>The file names of the DLLs that compiled.</summary>
+        public ReadOnlyCollection<string> assemblies;
+    }
+
     public static class PlayerBuildInterface
     {
         /// <summary>Compiles each .asmdef under Assets; compiler errors are logged and leave no DLL.</summary>
-        public static void CompilePlayerScripts(ScriptCompilationSettings input, string outputFolder)
+        public static ScriptCompilationResult CompilePlayerScripts(ScriptCompilationSettings input, string outputFolder)
         {
+            var compiled = new List<string>();
             var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
                 .Append(typeof(UnityEngine.Object).Assembly.Location)
                 .Select(p => MetadataReference.CreateFromFile(p)).ToList();
@@ -97,8 +106,13 @@ namespace UnityEditor.Build.Player
                         Debug.LogError(error.ToString());
                     }
                 }
-                else Console.WriteLine($"[Compile] {name} -> {dll}");
+                else
+                {
+                    Console.WriteLine($"[Compile] {name} -> {dll}");
+                    compiled.Add(name + ".dll");
+                }
             }
+            return new ScriptCompilationResult { assemblies = compiled.AsReadOnly() };
         }
     }
 }

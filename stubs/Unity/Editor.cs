@@ -315,13 +315,15 @@ namespace UnityEditor
         internal static readonly List<EditorWindow> open = new List<EditorWindow>();
         internal string title;
 
+        public GUIContent titleContent => new GUIContent(title);
+
         public Vector2 minSize;
 
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title, true);
 
         public static EditorWindow GetWindow(Type t, bool utility, string title, bool focus)
         {
-            var window = open.FirstOrDefault(w => w.GetType() == t);
+            var window = open.FirstOrDefault(t.IsInstanceOfType);
             if (window == null)
             {
                 window = (EditorWindow)CreateInstance(t);
@@ -507,10 +509,6 @@ namespace UnityEditor
 
     public static class FileUtil
     {
-        public static void ReplaceFile(string src, string dst)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dst)));
-            File.Copy(src, dst, true);
-        }
+        public static void ReplaceFile(string src, string dst) => File.Copy(src, dst, true);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's core: objects, game objects and transforms, math types, Debug,
-// Application, Screen, PlayerPrefs and JsonUtility, as the SDK's editor files call them.
+// Application, Resources, Screen, PlayerPrefs and JsonUtility, as the SDK's editor files call them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -198,6 +198,12 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) => Console.WriteLine("[OpenURL] " + url);
+    }
+
+    /// <summary>The objects that it finds here are the open editor windows.</summary>
+    public static class Resources
+    {
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => UnityEditor.EditorWindow.open.OfType<T>().ToArray();
     }
 
     public static class Screen

@@ -218,9 +218,18 @@ namespace UnityEditor
         public static UnityEngine.Object ObjectField(string label, UnityEngine.Object obj, Type objType, bool allowSceneObjects) =>
             HostInput.Field("Field", label, obj, v => AssetDatabase.LoadAssetAtPath(v, objType), HostInput.Show);
 
-        public static void ObjectField(SerializedProperty property, GUIContent label) => PropertyField(property, label);
+        /// <summary>Takes an object reference; an array property is refused with an error, as Unity refuses it.</summary>
+        public static void ObjectField(SerializedProperty property, GUIContent label)
+        {
+            if (property.isArray)
+            {
+                Debug.LogError($"{label.text}: an object field cannot draw an array");
+                return;
+            }
+            PropertyField(property, label);
+        }
 
-        public static bool PropertyField(SerializedProperty property, GUIContent label)
+        public static bool PropertyField(SerializedProperty property, GUIContent label, bool includeChildren = false)
         {
             if (property.isArray)
             {

@@ -83,7 +83,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -120,6 +120,13 @@ namespace UnityEngine.Networking
             var request = new UnityWebRequest(uri, "POST") { uploadHandler = new UploadHandlerRaw(formData.data) };
             request.SetRequestHeader("Content-Type", formData.contentType);
             return request;
+        }
+
+        /// <summary>Releases the handlers; the request is not to be used afterwards.</summary>
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
         }
 
         public void SetRequestHeader(string name, string value)

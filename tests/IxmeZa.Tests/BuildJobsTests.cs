@@ -13,17 +13,17 @@ namespace IxmeZa.Tests
     {
         const string SettingsAsset = "Assets/AddressableAssetsData/AddressableAssetSettings.asset";
 
-        static UnityHostRunner ProjectWithSettingObject(string lastBuildTime = "")
+        static UnityHostRunner ProjectWithSettingObject(string lastBuildTime = "", UnityHostRunner host = null, string scene = "Assets/Scenes/DemoPark.unity")
         {
-            var host = new UnityHostRunner();
+            host ??= new UnityHostRunner();
             host.Write("Assets/IxmeZaLibrary/AddressableSettingObject.asset", new JObject
             {
                 ["type"] = "AddressableSettingObject",
                 ["fields"] = new JObject
                 {
-                    ["templateName"] = "Park", ["scene"] = "Assets/Scenes/DemoPark.unity",
+                    ["templateName"] = "Park", ["scene"] = scene,
                     ["asmdef"] = "Assets/CustomScripts/IxmeZaCustomScripts.asmdef",
-                    ["animationClips"] = new JArray("Assets/Animations/Wave.anim"), ["lastBuildTime"] = lastBuildTime
+                    ["animationClips"] = new JArray("Assets/Animations/Wave.anim", null), ["lastBuildTime"] = lastBuildTime
                 }
             }.ToString());
             return host;
@@ -57,6 +57,10 @@ namespace IxmeZa.Tests
             var catalog = JObject.Parse(File.ReadAllText(Directory.GetFiles(host.PathOf("ServerData/StandaloneWindows64"), "catalog_*.json").Single()));
             Assert.Equal(new[] { "IxmeZaCustomScripts", "template_Park", "Wave" }, catalog.Properties().Select(p => p.Name).OrderBy(n => n).ToArray());
             Assert.Equal(group, "Park" + (string)JObject.Parse(host.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"]["lastBuildTime"]);
+
+            // without a scene the group holds the DLL and the clip
+            ProjectWithSettingObject(host: host, scene: null);
+            Assert.Contains("Build Succeeded.", host.Run("-executeMethod", "AddressableTestManager.AddressableBuildProcess"));
         }
 
         [Fact]
@@ -67,6 +71,12 @@ namespace IxmeZa.Tests
             string output = host.Run("-executeMethod", "AddressableTestManager.AddressableBuildProcess");
             Assert.DoesNotContain("compile finish", output);
             Assert.False(File.Exists(host.PathOf("Assets/TempData/IxmeZaCustomScripts.dll.bytes")));
+
+            // a script that does not compile gives no DLL bundle
+            host.Write("Assets/CustomScripts/IxmeZaCustomScripts.asmdef", "{\"name\":\"IxmeZaCustomScripts\"}");
+            host.Write("Assets/CustomScripts/Broken.cs", "class Broken {");
+            host.Run("-executeMethod", "AddressableTestManager.CompileDllBundle");
+            Assert.Empty(Directory.GetFiles(host.PathOf("ServerData"), "*-IxmeZaCustomScripts.bundle", SearchOption.AllDirectories));
         }
 
         [Fact]

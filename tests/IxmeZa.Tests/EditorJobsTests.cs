@@ -137,9 +137,11 @@ namespace IxmeZa.Tests
             var host = new UnityHostRunner();
 
             string output = host.Run("-executeMethod", "AddressableSettingManager.GenerateAddressableSettingObject",
-                "-inspect", "Assets/IxmeZaLibrary/AddressableSettingObject.asset", "-set", "Template Name=Park");
+                "-inspect", "Assets/IxmeZaLibrary/AddressableSettingObject.asset", "-set", "Template Name=Park", "-set", "Animation Clip=Assets/Animations/Wave.anim");
 
-            Assert.Equal("Park", (string)JObject.Parse(host.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"]["templateName"]);
+            var fields = JObject.Parse(host.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"];
+            Assert.Equal("Park", (string)fields["templateName"]);
+            Assert.Equal("Assets/Animations/Wave.anim", (string)fields["animationClips"][0]);
             Assert.Contains("[Field] Build Scene = None", output);
             Assert.Contains("[Label] Last Build Time = ", output);
         }

@@ -94,6 +94,7 @@ namespace IxmeZa.Tests
                 "-set", "Scene=Assets/Scenes/DemoPark.unity", "-set", "Preview Image=Assets/Images/Preview.png", "-click", "Test"));
 
             string output = host.Run("-menu", "IxmeZa/Config", "-click", "", "-select", "DemoPark", "-click", "Test", "-click", "Test in Sandbox");
+            Assert.Contains("[EditorWindow] IxmeZa SDK", output.Split("== result")[1]);
 
             string token = (string)JObject.Parse(host.Read("Library/PlayerPrefs.json"))["login-token"];
             Assert.Contains($"[OpenURL] {server.Url}/vr/html/sandbox/?tid=7&token={token}", output);
@@ -119,9 +120,11 @@ namespace IxmeZa.Tests
         {
             using var server = new PlatformServerRunner();
             var host = Configured(server);
-            File.AppendAllText(host.PathOf("Assets/CustomScripts/Spinner.cs"), "class Waiter { void W() { System.Threading.Thread.Sleep(10); } }\n");
+            File.AppendAllText(host.PathOf("Assets/CustomScripts/Spinner.cs"), "class Waiter { void W() { System.Threading.Thread.Sleep(10); } }\n" +
+                "class Reader { string R() => System.IO.File.ReadAllText(\"a\"); }\n");
             string output = host.Run("-menu", "IxmeZa/Config", "-click", "Publish");
             Assert.Contains("[Dialog] Notification: Code inspection failed, please check error log", output);
+            Assert.Contains("禁止以完整名稱使用System.Reflection", output);
             Assert.False(Directory.Exists(server.Uploads));
 
             File.WriteAllText(host.PathOf("Assets/CustomScripts/Spinner.cs"), File.ReadAllText(Path.Combine(UnityHostRunner.Root, "stubs/UnityProject/Assets/CustomScripts/Spinner.cs")));

@@ -41,8 +41,16 @@ namespace IxmeZa.SDK.Editor
             public string[] precompiledReferences;
             public bool autoReferenced;
             public string[] defineConstraints;
-            public string[] versionDefines;
+            public VersionDefine[] versionDefines;
             public bool noEngineReferences;
+        }
+
+        [System.Serializable]
+        private class VersionDefine
+        {
+            public string name;
+            public string expression;
+            public string define;
         }
     }
 }

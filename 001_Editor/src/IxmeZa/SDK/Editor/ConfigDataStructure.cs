@@ -266,7 +266,7 @@ namespace IxmeZa.SDK.Editor
         }
 
         // 計算紋理的大小
-        static int CalculateTextureSizeBytes(Texture tTexture)
+        static long CalculateTextureSizeBytes(Texture tTexture)
         {
             int width = tTexture.width;
             int height = tTexture.height;
@@ -278,11 +278,11 @@ namespace IxmeZa.SDK.Editor
                 int bitsPerPixel = GetBitsPerPixel(texture2D.format);
                 int mipMapCount = texture2D.mipmapCount;
                 int mipLevel = 1;
-                int totalSizeBytes = 0;
+                long totalSizeBytes = 0;
 
                 while (mipLevel <= mipMapCount)
                 {
-                    totalSizeBytes += (int)((long)width * height * bitsPerPixel / 8);
+                    totalSizeBytes += (long)width * height * bitsPerPixel / 8;
                     width = width / 2;
                     height = height / 2;
                     mipLevel++;
@@ -298,11 +298,11 @@ namespace IxmeZa.SDK.Editor
                 int bitsPerPixel = GetBitsPerPixel(textureArray.format);
                 int mipMapCount = 10; // Assuming a constant value for Texture2DArray
                 int mipLevel = 1;
-                int singleTextureSize = 0;
+                long singleTextureSize = 0;
 
                 while (mipLevel <= mipMapCount)
                 {
-                    singleTextureSize += (width * height * bitsPerPixel) / 8;
+                    singleTextureSize += ((long)width * height * bitsPerPixel) / 8;
                     width = width / 2;
                     height = height / 2;
                     mipLevel++;
@@ -316,7 +316,7 @@ namespace IxmeZa.SDK.Editor
             {
                 Cubemap cubemap = tTexture as Cubemap;
                 int bitsPerPixel = GetBitsPerPixel(cubemap.format);
-                return (width * height * 6 * bitsPerPixel) / 8;
+                return ((long)width * height * 6 * bitsPerPixel) / 8;
             }
 
             // For other texture types like RenderTexture

@@ -265,6 +265,7 @@ namespace IxmeZa.SDK.Editor
 
 
             GUILayout.Label("   Create New", myStylefontColor2);
+            GUILayout.EndHorizontal();
 
 
 
@@ -277,7 +278,6 @@ namespace IxmeZa.SDK.Editor
                 // Button to make a new project
                 Utils.LinkTemplateEdit();
             }
-            GUILayout.EndHorizontal();
 
             GUILayout.EndArea();
 

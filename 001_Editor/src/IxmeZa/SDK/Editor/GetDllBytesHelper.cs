@@ -60,7 +60,12 @@ namespace IxmeZa.SDK.Editor
                 return false;
             }
 
-            CompileDll(BuildFolder, EditorUserBuildSettings.activeBuildTarget);
+            // 編譯失敗時沒有這個組件，不複製舊的 dll
+            if (!CompileDll(BuildFolder, EditorUserBuildSettings.activeBuildTarget).assemblies.Contains($"{FixedAsmdefName}.dll"))
+            {
+                return false;
+            }
+            Directory.CreateDirectory("Assets/TempData");
             FileUtil.ReplaceFile($"{BuildFolder}/{FixedAsmdefName}.dll", dllPath);
             AssetDatabase.ImportAsset(dllPath, ImportAssetOptions.ForceUpdate);
             AssetDatabase.Refresh(ImportAssetOptions.ForceUpdate);
@@ -91,7 +96,10 @@ namespace IxmeZa.SDK.Editor
             AssemblyDefinition assemblyDef = JsonUtility.FromJson<AssemblyDefinition>(asmdefFile.text);
             string dllPath = $"Assets/TempData/{assemblyDef.name}.dll.bytes";
 
-            CompileDll(BuildFolder, EditorUserBuildSettings.activeBuildTarget);
+            if (!CompileDll(BuildFolder, EditorUserBuildSettings.activeBuildTarget).assemblies.Contains($"{assemblyDef.name}.dll"))
+            {
+                return false;
+            }
             Directory.CreateDirectory("Assets/TempData");
             FileUtil.ReplaceFile($"{BuildFolder}/{assemblyDef.name}.dll", dllPath);
             AssetDatabase.ImportAsset(dllPath, ImportAssetOptions.ForceUpdate);
@@ -115,7 +123,7 @@ namespace IxmeZa.SDK.Editor
             return true;
         }
 
-        private static void CompileDll(string buildDir, BuildTarget target, bool developmentBuild = false)
+        private static UnityEditor.Build.Player.ScriptCompilationResult CompileDll(string buildDir, BuildTarget target, bool developmentBuild = false)
         {
             var group = BuildPipeline.GetBuildTargetGroup(target);
             var options = new UnityEditor.Build.Player.ScriptCompilationSettings
@@ -127,8 +135,9 @@ namespace IxmeZa.SDK.Editor
                     : UnityEditor.Build.Player.ScriptCompilationOptions.None,
             };
             Directory.CreateDirectory(buildDir);
-            UnityEditor.Build.Player.PlayerBuildInterface.CompilePlayerScripts(options, buildDir);
+            var result = UnityEditor.Build.Player.PlayerBuildInterface.CompilePlayerScripts(options, buildDir);
             Debug.Log("compile finish!!!");
+            return result;
         }
     }
 }

@@ -38,6 +38,11 @@ namespace IxmeZa.SDK.Editor
 
         private static void InitTextures()
         {
+            if (loginSectionTexture != null)
+            {
+                return;
+            }
+
             // Sets background for each section.
             loginSectionTexture = new Texture2D(1, 1);
             loginSectionTexture.SetPixel(0, 0, loginColor);

@@ -119,8 +119,9 @@ namespace IxmeZa.SDK.Editor
 
         private static bool IsNewerVersion(string currentVersion, string latestVersion)
         {
-            Version current = new Version(currentVersion);
-            Version latest = new Version(latestVersion);
+            // Only the part before a - or + suffix is compared
+            Version current = new Version(currentVersion.Split('-', '+')[0]);
+            Version latest = new Version(latestVersion.Split('-', '+')[0]);
             return latest.CompareTo(current) > 0;
         }
 

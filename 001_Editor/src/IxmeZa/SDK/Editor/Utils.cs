@@ -78,6 +78,7 @@ namespace IxmeZa.SDK.Editor
                         PlayerPrefs.SetString("api-key", apiKey);
                         LoginFunc(token);
                     }
+                    request.Dispose();
                 };
         }
 
@@ -225,17 +226,18 @@ namespace IxmeZa.SDK.Editor
             {
                 menu = new GenericMenu();
                 var json = JObject.Parse(request.downloadHandler.text);
-                JArray jsonArray = (JArray)json["data"]["templates"];
+                JArray jsonArray = (JArray)json["data"]["templates"]["data"];
                 for (int i = 0; i < jsonArray.Count; i++)
                 {
 
-                    var temp = jsonArray[i]["name"].ToString();
+                    var temp = jsonArray[i]["attributes"]["name"].ToString();
                     var tid_str = jsonArray[i]["id"].ToString();
-                    var scene_name = jsonArray[i]["scenes"]?[0]?["name"]?.ToString();
+                    var scene_name = jsonArray[i]["attributes"]["scenes"]?["data"]?[0]?["attributes"]?["name"]?.ToString();
 
                     menu.AddItem(new GUIContent(scene_name), false, () => OnOptionSelected(temp, tid_str, scene_name));
                     
                 }
+                request.Dispose();
 
             };
 
@@ -261,6 +263,8 @@ namespace IxmeZa.SDK.Editor
         private static string[] files;
 
         private static bool isTest;
+
+        private static bool isBundleFormal;
 
         public static void LinkTemplateEdit()
         {
@@ -393,6 +397,7 @@ namespace IxmeZa.SDK.Editor
         public static void UploadBundleFormal()
         {
             isTest = false;
+            isBundleFormal = true;
             string url = API_DOMAIN_URL + "/vr/api/v1/cms/upload";
 
             var str = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}&platform=Web";
@@ -405,6 +410,7 @@ namespace IxmeZa.SDK.Editor
         public static void UploadPackage()
         {
             isTest = false;
+            isBundleFormal = false;
             string url = API_DOMAIN_URL + "/vr/api/v1/cms/upload";
             var str = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}";
 
@@ -701,9 +707,8 @@ namespace IxmeZa.SDK.Editor
             }
 
 
+            // package 在 bundle 上傳成功後才上傳（見 CheckRequestProgress）
             UploadBundleFormal();
-
-            UploadPackage();
         }
 
 
@@ -885,12 +890,21 @@ namespace IxmeZa.SDK.Editor
                         Debug.Log("Form upload complete! " + request.downloadHandler.text);
                         OpenTestScene(request.downloadHandler.text);
                     }
+                    else if (isBundleFormal)
+                    {
+                        // 正式上傳的 bundle 成功後，接著上傳 package
+                        request.Dispose();
+                        EditorApplication.update -= CheckRequestProgress;
+                        UploadPackage();
+                        return;
+                    }
                     else
                     {
                         WarningLogEditor.ShowUploadSuccess();
                     }
                 }
 
+                request.Dispose();
                 request = null; // 清除 UnityWebRequest 物件
                 EditorApplication.update -= CheckRequestProgress;
             }
