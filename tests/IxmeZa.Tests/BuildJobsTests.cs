@@ -58,7 +58,7 @@ namespace IxmeZa.Tests
             Assert.Equal(new[] { "IxmeZaCustomScripts", "template_Park", "Wave" }, catalog.Properties().Select(p => p.Name).OrderBy(n => n).ToArray());
             Assert.Equal(group, "Park" + (string)JObject.Parse(host.Read("Assets/IxmeZaLibrary/AddressableSettingObject.asset"))["fields"]["lastBuildTime"]);
 
-            // without a scene the group holds the DLL and the clip
+            // a setting object without a scene still builds
             ProjectWithSettingObject(host: host, scene: null);
             Assert.Contains("Build Succeeded.", host.Run("-executeMethod", "AddressableTestManager.AddressableBuildProcess"));
         }
