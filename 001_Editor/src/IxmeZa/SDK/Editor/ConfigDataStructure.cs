@@ -45,7 +45,7 @@ namespace IxmeZa.SDK.Editor
                 {
                     return overrideUrl;
                 }
-                string domainUrl = "https://qa.platform.example"; ;
+                string domainUrl = "https://qa.platform.example";
                 switch (ENV)
                 {
                     case ApiEnvironment.QA:
@@ -69,7 +69,7 @@ namespace IxmeZa.SDK.Editor
     [InitializeOnLoad]
     public class SceneAssetMonitor
     {
-        static private int tranglesPerAvatar = 12000; // 每位使用者(Avatar)預留的三角面數
+        static private int trianglesPerAvatar = 12000; // 每位使用者(Avatar)預留的三角面數
         static private int maxTrianglesInitial = 560000; // 放置所有配置文件應符合的最大三角面數
         static private int maxTriangles = 0; // 由 UpdateSpecfications 計算
         static private int maxMaterials = 80; // 放置所有配置文件應符合的最大材料數
@@ -89,7 +89,7 @@ namespace IxmeZa.SDK.Editor
         {
             UpdateSpecfications();
             // Subscribe to the SceneView's OnSceneGUI event.
-            SceneView.duringSceneGui += new System.Action<SceneView>(OnSceneGUI);
+            SceneView.duringSceneGui += OnSceneGUI;
         }
 
         static public void UpdateSpecfications(int userPerRoom = -1)
@@ -100,8 +100,8 @@ namespace IxmeZa.SDK.Editor
                 _userPerRoom = ConfigWindow.GetEnvConfig().userPerRoom;
             }
 
-            // 每增加一位使用者，可用的三角面數扣除 tranglesPerAvatar
-            maxTriangles = maxTrianglesInitial - _userPerRoom * tranglesPerAvatar;
+            // 每增加一位使用者，可用的三角面數扣除 trianglesPerAvatar
+            maxTriangles = maxTrianglesInitial - _userPerRoom * trianglesPerAvatar;
         }
 
         static void OnSceneGUI(SceneView sceneView)
@@ -248,7 +248,7 @@ namespace IxmeZa.SDK.Editor
 
         static float GetMaterialCount()
         {
-            var uniqueMaterials = new System.Collections.Generic.HashSet<Material>();
+            var uniqueMaterials = new HashSet<Material>();
 
             var renderers = GetSceneObjects<Renderer>();
             foreach (var renderer in renderers)
@@ -266,15 +266,15 @@ namespace IxmeZa.SDK.Editor
         }
 
         // 計算紋理的大小
-        static long CalculateTextureSizeBytes(Texture tTexture)
+        static long CalculateTextureSizeBytes(Texture texture)
         {
-            int width = tTexture.width;
-            int height = tTexture.height;
+            int width = texture.width;
+            int height = texture.height;
 
             // Handle 2D textures
-            if (tTexture is Texture2D)
+            if (texture is Texture2D)
             {
-                Texture2D texture2D = tTexture as Texture2D;
+                Texture2D texture2D = texture as Texture2D;
                 int bitsPerPixel = GetBitsPerPixel(texture2D.format);
                 int mipMapCount = texture2D.mipmapCount;
                 int mipLevel = 1;
@@ -292,9 +292,9 @@ namespace IxmeZa.SDK.Editor
             }
 
             // Handle Texture2DArray
-            if (tTexture is Texture2DArray)
+            if (texture is Texture2DArray)
             {
-                Texture2DArray textureArray = tTexture as Texture2DArray;
+                Texture2DArray textureArray = texture as Texture2DArray;
                 int bitsPerPixel = GetBitsPerPixel(textureArray.format);
                 int mipMapCount = 10; // Assuming a constant value for Texture2DArray
                 int mipLevel = 1;
@@ -312,9 +312,9 @@ namespace IxmeZa.SDK.Editor
             }
 
             // Handle Cubemap
-            if (tTexture is Cubemap)
+            if (texture is Cubemap)
             {
-                Cubemap cubemap = tTexture as Cubemap;
+                Cubemap cubemap = texture as Cubemap;
                 int bitsPerPixel = GetBitsPerPixel(cubemap.format);
                 return ((long)width * height * 6 * bitsPerPixel) / 8;
             }
@@ -373,12 +373,12 @@ namespace IxmeZa.SDK.Editor
 
                         foreach (string propertyName in texturePropertyNames)
                         {
-                            Texture tTexture = material.GetTexture(propertyName);
-                            if (tTexture != null && !addedTextures.Contains(tTexture))
+                            Texture texture = material.GetTexture(propertyName);
+                            if (texture != null && !addedTextures.Contains(texture))
                             {
                                 // Calculate the texture size based on its format and texture settings
-                                addedTextures.Add(tTexture);
-                                totalSizeBytes += CalculateTextureSizeBytes(tTexture);
+                                addedTextures.Add(texture);
+                                totalSizeBytes += CalculateTextureSizeBytes(texture);
                             }
                         }
                     }
@@ -439,8 +439,7 @@ namespace IxmeZa.SDK.Editor
                 if (spriteRenderer.sprite != null && spriteRenderer.sprite.texture != null && !addedTextures.Contains(spriteRenderer.sprite.texture))
                 {
                     addedTextures.Add(spriteRenderer.sprite.texture);
-                    var size = CalculateTextureSizeBytes(spriteRenderer.sprite.texture);
-                    totalSizeBytes += size;
+                    totalSizeBytes += CalculateTextureSizeBytes(spriteRenderer.sprite.texture);
                 }
             }
 
@@ -450,8 +449,7 @@ namespace IxmeZa.SDK.Editor
                 if (uiImage.sprite != null && uiImage.sprite.texture != null && !addedTextures.Contains(uiImage.sprite.texture))
                 {
                     addedTextures.Add(uiImage.sprite.texture);
-                    var size = CalculateTextureSizeBytes(uiImage.sprite.texture);
-                    totalSizeBytes += size;
+                    totalSizeBytes += CalculateTextureSizeBytes(uiImage.sprite.texture);
                 }
             }
 
