@@ -25,7 +25,7 @@ public class AddressableSettingManager
 
     public static void GenerateAddressableSettingObject()
     {
-        var settingObject = ScriptableObject.CreateInstance(typeof(AddressableSettingObject)) as AddressableSettingObject;
+        var settingObject = ScriptableObject.CreateInstance<AddressableSettingObject>();
         // Splitting the path gives Assets, IxmeZaLibrary and the file name; the loop skips the
         // first and last pieces and creates each missing folder in between, here only
         // Assets/IxmeZaLibrary, so CreateAsset has a folder to write into.
@@ -57,7 +57,7 @@ public class AddressableSettingManager
         AddressableSettingObject settingAsset =
             AssetDatabase.LoadAssetAtPath<AddressableSettingObject>("Assets/IxmeZaLibrary/AddressableSettingObject.asset");
         AddressableAssetSettings settings = AddressableAssetSettingsDefaultObject.Settings;
-        if ((bool)settings)
+        if (settings)
         {
             AddressableAssetGroupTemplate template = null;
             foreach (ScriptableObject so in settings.GroupTemplateObjects)
@@ -72,10 +72,10 @@ public class AddressableSettingManager
             // Group names are the template name followed by a stamp, so templateName Park with a
             // lastBuildTime of 20xx0710905 names the old group Park20xx0710905; removing it first
             // means each run replaces the previous run's group.
-            var group1 = settings.FindGroup(settingAsset.templateName + settingAsset.lastBuildTime);
-            if ((bool)group1)
+            var previousGroup = settings.FindGroup(settingAsset.templateName + settingAsset.lastBuildTime);
+            if (previousGroup)
             {
-                settings.RemoveGroup(group1);
+                settings.RemoveGroup(previousGroup);
             }
 
 
@@ -99,14 +99,13 @@ public class AddressableSettingManager
             }
 
 
-            string scenePath = "";
-            string assemblyPath = "";
+            string sceneGuid = "";
+            string assemblyGuid = "";
 
-            // scenePath and assemblyPath end up holding asset GUIDs, not paths, because
-            // CreateOrMoveEntry takes a GUID.
+            // CreateOrMoveEntry takes asset GUIDs, not paths.
             if (AssetDatabase.GetAssetPath(settingAsset.scene)!="")
             {
-                scenePath =
+                sceneGuid =
                     AssetDatabase.AssetPathToGUID(AssetDatabase.GetAssetPath(settingAsset.scene));
             }
             else
@@ -116,7 +115,7 @@ public class AddressableSettingManager
             
             if (settingAsset.asmdefDllBytes!=null && AssetDatabase.GetAssetPath(settingAsset.asmdefDllBytes) != "")
             {
-                assemblyPath =
+                assemblyGuid =
                     AssetDatabase.AssetPathToGUID(AssetDatabase.GetAssetPath(settingAsset.asmdefDllBytes));
             }
             else
@@ -124,35 +123,35 @@ public class AddressableSettingManager
                 Debug.Log("Can not find the asmdef from setting object");
             }
 
-            Debug.Log(scenePath);
-            Debug.Log(assemblyPath);
+            Debug.Log(sceneGuid);
+            Debug.Log(assemblyGuid);
 
-            var entriesToAdds = new List<AddressableAssetEntry>();
-            if (scenePath!="")
+            var entriesToAdd = new List<AddressableAssetEntry>();
+            if (sceneGuid!="")
             {
-                AddressableAssetEntry e = settings.CreateOrMoveEntry(scenePath, group, false, false);
+                AddressableAssetEntry sceneEntry = settings.CreateOrMoveEntry(sceneGuid, group, false, false);
                 if (isTest)
                 {
                     // A test build gives the scene a per-user address, for example
                     // template_42-scene-test when userId is 42, while a normal build uses template_
                     // followed by the template name.
-                    e.SetAddress("template_"+PlayerPrefs.GetString("userId") + "-scene-test", true);
+                    sceneEntry.SetAddress("template_"+PlayerPrefs.GetString("userId") + "-scene-test", true);
                 }
                 else
                 {
-                    e.SetAddress("template_"+settingAsset.templateName, true);
+                    sceneEntry.SetAddress("template_"+settingAsset.templateName, true);
                 }
 
-                entriesToAdds.Add(e);
+                entriesToAdd.Add(sceneEntry);
             }
             
-            if (assemblyPath!="")
+            if (assemblyGuid!="")
             {
-                AddressableAssetEntry e2 = settings.CreateOrMoveEntry(assemblyPath, group, false, false);
+                AddressableAssetEntry assemblyEntry = settings.CreateOrMoveEntry(assemblyGuid, group, false, false);
                 // The DLL bytes entry always gets this fixed address, whatever the template name
                 // is.
-                e2.SetAddress("IxmeZaCustomScripts", true);
-                entriesToAdds.Add(e2);
+                assemblyEntry.SetAddress("IxmeZaCustomScripts", true);
+                entriesToAdd.Add(assemblyEntry);
             }
 
             if (settingAsset.animationClips != null)
@@ -161,16 +160,16 @@ public class AddressableSettingManager
                 // with the same address.
                 for (int i = 0; i < settingAsset.animationClips.Length; i++)
                 {
-                    string animationClipsPath =
+                    string clipGuid =
                         AssetDatabase.AssetPathToGUID(AssetDatabase.GetAssetPath(settingAsset.animationClips[i]));
                     // An empty slot has no asset, so it gets no entry
-                    if (animationClipsPath == "")
+                    if (clipGuid == "")
                     {
                         continue;
                     }
-                    AddressableAssetEntry e3 = settings.CreateOrMoveEntry(animationClipsPath, group, false, false);
-                    e3.SetAddress(settingAsset.animationClips[i].name, true);
-                    entriesToAdds.Add(e3);
+                    AddressableAssetEntry clipEntry = settings.CreateOrMoveEntry(clipGuid, group, false, false);
+                    clipEntry.SetAddress(settingAsset.animationClips[i].name, true);
+                    entriesToAdd.Add(clipEntry);
                 }
             }
 
@@ -178,9 +177,9 @@ public class AddressableSettingManager
             // EntryMoved event that carries all moved entries, and only after that are the assets
             // saved.
             group.SetDirty(
-                AddressableAssetSettings.ModificationEvent.EntryMoved, entriesToAdds, false, true);
+                AddressableAssetSettings.ModificationEvent.EntryMoved, entriesToAdd, false, true);
             settings.SetDirty(
-                AddressableAssetSettings.ModificationEvent.EntryMoved, entriesToAdds, true, false);
+                AddressableAssetSettings.ModificationEvent.EntryMoved, entriesToAdd, true, false);
             AssetDatabase.SaveAssets();
             AssetDatabase.Refresh();
         }
