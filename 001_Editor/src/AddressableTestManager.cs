@@ -85,7 +85,7 @@ public class AddressableTestManager
 
     public static void ChangeAsmdefName()
     {
-        string myArg = null;
+        string targetName = null;
 
         // 获取命令行参数
         string[] args = Environment.GetCommandLineArgs();
@@ -97,17 +97,17 @@ public class AddressableTestManager
             // one, and a flag that is the last argument is ignored.
             if (args[i] == "--targetName" && i + 1 < args.Length)
             {
-                myArg = args[i + 1];
-                Debug.Log($"Received myArg: {myArg}");
+                targetName = args[i + 1];
+                Debug.Log($"Received myArg: {targetName}");
             }
         }
 
-        if (myArg == null)
+        if (targetName == null)
             Debug.LogError("No target name provided.");
         else
         {
-            Debug.Log($"Changing asmdef name to: {myArg}");
-            GetDllBytesHelper.ChangeAsmdefName(myArg);
+            Debug.Log($"Changing asmdef name to: {targetName}");
+            GetDllBytesHelper.ChangeAsmdefName(targetName);
         }
     }
     

@@ -84,7 +84,7 @@ namespace IxmeZa.SDK.Editor
     
             GameObject newObject = new GameObject(objectName);
             newObject.transform.position = position;
-            Type type = Typing[scriptType];
+            Type type = ComponentTypes[scriptType];
             if (type != null)
             {
                 var component = newObject.AddComponent(type) as TorreroBaseComponent;
@@ -117,7 +117,7 @@ namespace IxmeZa.SDK.Editor
         }
 
 
-        static Dictionary<string, Type> Typing = new Dictionary<string, Type>()
+        static Dictionary<string, Type> ComponentTypes = new Dictionary<string, Type>()
         {
             { nameof(TorreroChestComponent), typeof(TorreroChestComponent) },
             { nameof(TorreroFrameComponent), typeof(TorreroFrameComponent) },

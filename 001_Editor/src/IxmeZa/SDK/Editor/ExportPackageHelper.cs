@@ -31,10 +31,10 @@ namespace IxmeZa.SDK.Editor
         {
             Debug.Log(dir);
             exportedAssetList.Add(dir);
-            string[] secondDirs = AssetDatabase.GetSubFolders(dir);
-            foreach (string secondDir in secondDirs)
+            string[] subFolders = AssetDatabase.GetSubFolders(dir);
+            foreach (string subFolder in subFolders)
             {
-                addAsmdefPathRecursive(secondDir);
+                addAsmdefPathRecursive(subFolder);
             }
         }
     }

@@ -32,8 +32,8 @@ namespace IxmeZa.SDK.Editor
                 return false;
             }
 
-            string sceneObjectAssetPath = AssetDatabase.GetAssetPath(addressableSettingObject.asmdef);
-            return AsmdefEditor.WriteSceneAsmdef(sceneObjectAssetPath, newName);
+            string asmdefAssetPath = AssetDatabase.GetAssetPath(addressableSettingObject.asmdef);
+            return AsmdefEditor.WriteSceneAsmdef(asmdefAssetPath, newName);
         }
 
 
