@@ -230,11 +230,11 @@ namespace IxmeZa.SDK.Editor
                 for (int i = 0; i < jsonArray.Count; i++)
                 {
 
-                    var temp = jsonArray[i]["attributes"]["name"].ToString();
-                    var tid_str = jsonArray[i]["id"].ToString();
-                    var scene_name = jsonArray[i]["attributes"]["scenes"]?["data"]?[0]?["attributes"]?["name"]?.ToString();
+                    var templateName = jsonArray[i]["attributes"]["name"].ToString();
+                    var templateId = jsonArray[i]["id"].ToString();
+                    var sceneName = jsonArray[i]["attributes"]["scenes"]?["data"]?[0]?["attributes"]?["name"]?.ToString();
 
-                    menu.AddItem(new GUIContent(scene_name), false, () => OnOptionSelected(temp, tid_str, scene_name));
+                    menu.AddItem(new GUIContent(sceneName), false, () => OnOptionSelected(templateName, templateId, sceneName));
                     
                 }
                 request.Dispose();
@@ -388,8 +388,8 @@ namespace IxmeZa.SDK.Editor
             isTest = true;
             string url = API_DOMAIN_URL + "/vr/api/v1/cms/upload";
 
-            var str = $"{url}?tid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}&platform=Web";
-            StartUpload(str);
+            var uploadUrl = $"{url}?tid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}&platform=Web";
+            StartUpload(uploadUrl);
 
             Debug.Log("Upload Bundle");
         }
@@ -400,9 +400,9 @@ namespace IxmeZa.SDK.Editor
             isBundleFormal = true;
             string url = API_DOMAIN_URL + "/vr/api/v1/cms/upload";
 
-            var str = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}&platform=Web";
+            var uploadUrl = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}&platform=Web";
 
-            StartUpload(str);
+            StartUpload(uploadUrl);
 
             Debug.Log("Upload Bundle");
         }
@@ -412,9 +412,9 @@ namespace IxmeZa.SDK.Editor
             isTest = false;
             isBundleFormal = false;
             string url = API_DOMAIN_URL + "/vr/api/v1/cms/upload";
-            var str = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}";
+            var uploadUrl = $"{url}?pid={SessionState.GetInt(ScriptReloadTracker.HoldTemplateId, 0)}";
 
-            StartUploadPackage(str);
+            StartUploadPackage(uploadUrl);
             Debug.Log("Upload Package");
         }
 
@@ -564,8 +564,8 @@ namespace IxmeZa.SDK.Editor
                 return false;
             }
 
-            string[] _files = System.IO.Directory.GetFiles(path);
-            foreach (var file in _files)
+            string[] filePaths = System.IO.Directory.GetFiles(path);
+            foreach (var file in filePaths)
             {
                 var name = System.IO.Path.GetFileName(file);
                 if (name.Contains("scenes_all"))
@@ -654,11 +654,11 @@ namespace IxmeZa.SDK.Editor
             EditorUtility.ClearProgressBar();
             EditorUtility.DisplayProgressBar("Code Inspection", "Running code inspection...", 0.5f);
 
-            bool IsCodeInspectionPassed = CodeInspectionManager.RunInspection();
+            bool isCodeInspectionPassed = CodeInspectionManager.RunInspection();
         
             EditorUtility.ClearProgressBar();
 
-            if (!IsCodeInspectionPassed)
+            if (!isCodeInspectionPassed)
             {
                 WarningLogEditor.ShowNote("Code inspection failed, please check error log");
                 Debug.LogError("Code inspection failed");
@@ -795,19 +795,19 @@ namespace IxmeZa.SDK.Editor
 
             string exportName = "IxmeZaExportPackage.unitypackage";
 
-            string _file = AssetDatabase.GetAssetPath(templateConfig.textureAsset);
+            string previewImagePath = AssetDatabase.GetAssetPath(templateConfig.textureAsset);
 
             WWWForm formData = new WWWForm();
 
             formData.AddBinaryData("files", System.IO.File.ReadAllBytes(filePath + exportName), exportName);
 
-            if (!ContainsChineseCharacters(System.IO.Path.GetFileName(_file)))
+            if (!ContainsChineseCharacters(System.IO.Path.GetFileName(previewImagePath)))
             {
-                formData.AddBinaryData("files", System.IO.File.ReadAllBytes(_file), System.IO.Path.GetFileName(_file));
+                formData.AddBinaryData("files", System.IO.File.ReadAllBytes(previewImagePath), System.IO.Path.GetFileName(previewImagePath));
             }
             else
             {
-                formData.AddBinaryData("files", System.IO.File.ReadAllBytes(_file), "chinese" + System.IO.Path.GetExtension(_file));
+                formData.AddBinaryData("files", System.IO.File.ReadAllBytes(previewImagePath), "chinese" + System.IO.Path.GetExtension(previewImagePath));
             }
             
             if(SceneComponentManager.ins == null)
