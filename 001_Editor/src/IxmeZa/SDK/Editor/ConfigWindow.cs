@@ -250,21 +250,21 @@ namespace IxmeZa.SDK.Editor
         private static void DrawLoginField()
         {
             // Sets normal font color
-            GUIStyle myStylefontColor = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
-            GUIStyle myStylefontColor2 = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 15 };
+            GUIStyle titleStyle = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
+            GUIStyle textStyle = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 15 };
 
             GUILayout.BeginArea(projectConfigSection, Utils.GetSkinModeBackgroundColor());
 
 
 
             // PROJECT SECTION
-            GUILayout.Label("  Project Configuration", myStylefontColor);
+            GUILayout.Label("  Project Configuration", titleStyle);
             GUILayout.Space(50);
 
             GUILayout.BeginHorizontal();
 
 
-            GUILayout.Label("   Create New", myStylefontColor2);
+            GUILayout.Label("   Create New", textStyle);
             GUILayout.EndHorizontal();
 
 
@@ -287,7 +287,7 @@ namespace IxmeZa.SDK.Editor
 
             GUILayout.BeginHorizontal();
 
-            GUILayout.Label("   Active Template", myStylefontColor2);
+            GUILayout.Label("   Active Template", textStyle);
             var position = EditorGUILayout.GetControlRect();
             position.x = 160;
             if (EditorGUI.DropdownButton(position, new GUIContent(Utils.selectedOption), FocusType.Keyboard))
@@ -315,7 +315,7 @@ namespace IxmeZa.SDK.Editor
             animationClipProperty = templateConfigSerializedObject.FindProperty("animationClipAssets");
 
             // Sets normal font color
-            GUIStyle myStylefontColor = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
+            GUIStyle titleStyle = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
             // Starting position of section
 
             GUILayout.BeginArea(templateConfigSection, Utils.GetSkinModeBackgroundColor());
@@ -323,7 +323,7 @@ namespace IxmeZa.SDK.Editor
 
             GUILayout.BeginHorizontal();
 
-            GUILayout.Label("  Template Configuration", myStylefontColor);
+            GUILayout.Label("  Template Configuration", titleStyle);
 
             // 2nd step button.
             GUILayout.BeginArea(new Rect(440, 10, 70, 50), Utils.GetSkinModeBackgroundColor());
@@ -414,7 +414,7 @@ namespace IxmeZa.SDK.Editor
                 if (GUILayout.Button("X", GUILayout.Width(20)))
                 {
                     EditorGUILayout.EndHorizontal();
-                    // Deres the selected elemenet
+                    // Deletes the selected element
                     animationClipProperty.DeleteArrayElementAtIndex(i);
 
                     break;
@@ -479,11 +479,11 @@ namespace IxmeZa.SDK.Editor
         {
 
             EditorGUI.BeginChangeCheck();
-            GUIStyle myStylefontColor = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
+            GUIStyle titleStyle = new GUIStyle { normal = { textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black }, fontSize = 20 };
 
             // Starting position of section
             GUILayout.BeginArea(envConfigSection, Utils.GetSkinModeBackgroundColor());
-            GUILayout.Label("  Environment Variable Configuration", myStylefontColor);
+            GUILayout.Label("  Environment Variable Configuration", titleStyle);
 
             GUILayout.BeginArea(new Rect(30, 30, 500, 250), Utils.GetSkinModeBackgroundColor());
 

@@ -129,18 +129,18 @@ namespace IxmeZa.SDK.Editor
         private static void DrawIndicatorField()
         {
             // Sets normal font color, sets font.
-            GUIStyle myStylefontColor = new GUIStyle();
-            myStylefontColor.normal.textColor = Color.red;
-            myStylefontColor.fontSize = 25;
+            GUIStyle titleStyle = new GUIStyle();
+            titleStyle.normal.textColor = Color.red;
+            titleStyle.fontSize = 25;
 
-            GUIStyle myStylefontColor2 = new GUIStyle();
-            myStylefontColor2.normal.textColor = Color.red;
-            myStylefontColor2.fontSize = 15;
+            GUIStyle textStyle = new GUIStyle();
+            textStyle.normal.textColor = Color.red;
+            textStyle.fontSize = 15;
 
             GUILayout.BeginArea(indicatorSection);
-            GUILayout.Label(" Not Logged in", myStylefontColor);
+            GUILayout.Label(" Not Logged in", titleStyle);
 
-            GUILayout.Label(" Follow the steps below to link your IxmeZa account with Unity.", myStylefontColor2);
+            GUILayout.Label(" Follow the steps below to link your IxmeZa account with Unity.", textStyle);
 
             GUILayout.EndArea();
         }
@@ -152,18 +152,18 @@ namespace IxmeZa.SDK.Editor
         private static void DrawIndicatorFieldLogin()
         {
             // Sets normal font color, sets font.
-            GUIStyle myStylefontColor = new GUIStyle();
-            myStylefontColor.normal.textColor = Color.green;
-            myStylefontColor.fontSize = 25;
+            GUIStyle titleStyle = new GUIStyle();
+            titleStyle.normal.textColor = Color.green;
+            titleStyle.fontSize = 25;
 
-            GUIStyle myStylefontColor2 = new GUIStyle();
-            myStylefontColor2.normal.textColor = Color.green;
-            myStylefontColor2.fontSize = 15;
+            GUIStyle textStyle = new GUIStyle();
+            textStyle.normal.textColor = Color.green;
+            textStyle.fontSize = 15;
 
             GUILayout.BeginArea(indicatorSection);
-            GUILayout.Label(" Logged in", myStylefontColor);
+            GUILayout.Label(" Logged in", titleStyle);
 
-            GUILayout.Label(" as a IxmeZa Creator.", myStylefontColor2);
+            GUILayout.Label(" as a IxmeZa Creator.", textStyle);
 
             GUILayout.BeginArea(new Rect(Screen.width / 2 - 120, 10, 100, 50));
             if (GUILayout.Button("Log Out", GUILayout.Height(40)))
@@ -181,21 +181,21 @@ namespace IxmeZa.SDK.Editor
         private static void DrawLoginField()
         {
             // Sets normal font color
-            GUIStyle myStylefontColor = new GUIStyle();
-            myStylefontColor.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
-            myStylefontColor.fontSize = 20;
+            GUIStyle titleStyle = new GUIStyle();
+            titleStyle.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
+            titleStyle.fontSize = 20;
 
-            GUIStyle myStylefontColor2 = new GUIStyle();
-            myStylefontColor2.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
-            myStylefontColor2.fontSize = 15;
+            GUIStyle textStyle = new GUIStyle();
+            textStyle.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
+            textStyle.fontSize = 15;
 
             GUILayout.BeginArea(projectConfigSection, Utils.GetSkinModeBackgroundColor());
 
 
             //Step 1st
-            GUILayout.Label("  1st", myStylefontColor);
+            GUILayout.Label("  1st", titleStyle);
  
-            GUILayout.Label("  Copy your access token from your profile by clicking the button below and\n  logging into your IxmeZa account.", myStylefontColor2);
+            GUILayout.Label("  Copy your access token from your profile by clicking the button below and\n  logging into your IxmeZa account.", textStyle);
 
             GUILayout.EndArea();
 
@@ -214,13 +214,13 @@ namespace IxmeZa.SDK.Editor
         {
 
             // Sets normal font color
-            GUIStyle myStylefontColor = new GUIStyle();
-            myStylefontColor.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
-            myStylefontColor.fontSize = 20;
+            GUIStyle titleStyle = new GUIStyle();
+            titleStyle.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
+            titleStyle.fontSize = 20;
 
-            GUIStyle myStylefontColor2 = new GUIStyle();
-            myStylefontColor2.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
-            myStylefontColor2.fontSize = 15;
+            GUIStyle textStyle = new GUIStyle();
+            textStyle.normal.textColor = EditorGUIUtility.isProSkin ? Color.white : Color.black;
+            textStyle.fontSize = 15;
 
 
             // Starting position of section
@@ -230,9 +230,9 @@ namespace IxmeZa.SDK.Editor
             
 
             // 2nd account link
-            GUILayout.Label("  2nd", myStylefontColor);
+            GUILayout.Label("  2nd", titleStyle);
 
-            GUILayout.Label("  Paste your access token into Unity by pressing the button below.", myStylefontColor2);
+            GUILayout.Label("  Paste your access token into Unity by pressing the button below.", textStyle);
 
             GUILayout.EndArea();
             // 2nd account link
