@@ -48,14 +48,13 @@ public class AddressableSettingManager
 
     /// <summary>
     /// Does nothing unless the project has Addressables settings. The group template must be named
-    /// IxmeZaPackedAssets. The setting object is loaded from a path written out separately from
-    /// AddressableSettingObjectDefaultPath, so both must change together.
+    /// IxmeZaPackedAssets. The setting object is loaded from AddressableSettingObjectDefaultPath.
     /// </summary>
     public static void SetGroup(bool isTest)
     {
         // ReLoad the settings object every times
         AddressableSettingObject settingAsset =
-            AssetDatabase.LoadAssetAtPath<AddressableSettingObject>("Assets/IxmeZaLibrary/AddressableSettingObject.asset");
+            AssetDatabase.LoadAssetAtPath<AddressableSettingObject>(AddressableSettingObjectDefaultPath);
         AddressableAssetSettings settings = AddressableAssetSettingsDefaultObject.Settings;
         if (settings)
         {

@@ -10,8 +10,8 @@ namespace IxmeZa.SDK.Editor
         public static void Export()
         {
             exportedAssetList = new List<string>();
-            exportedAssetList.Add("Assets/IxmeZaLibrary/AddressableSettingObject.asset");
-            AddressableSettingObject addressableSettingObject = AssetDatabase.LoadAssetAtPath<AddressableSettingObject>("Assets/IxmeZaLibrary/AddressableSettingObject.asset");
+            exportedAssetList.Add(AddressableSettingManager.AddressableSettingObjectDefaultPath);
+            AddressableSettingObject addressableSettingObject = AssetDatabase.LoadAssetAtPath<AddressableSettingObject>(AddressableSettingManager.AddressableSettingObjectDefaultPath);
             string sceneObjectAssetPath = AssetDatabase.GetAssetPath(addressableSettingObject.scene);
             string asmdefAssetPath = AssetDatabase.GetAssetPath(addressableSettingObject.asmdef);
             Debug.Log(sceneObjectAssetPath);

@@ -714,9 +714,8 @@ namespace IxmeZa.SDK.Editor
 
         public static void ScriptableSetting()
         {
-            string objPath = "Assets/IxmeZaLibrary/AddressableSettingObject.asset";
             AddressableSettingManager.GenerateAddressableSettingObject();
-            AddressableSettingObject obj = AssetDatabase.LoadAssetAtPath<AddressableSettingObject>(objPath);
+            AddressableSettingObject obj = AssetDatabase.LoadAssetAtPath<AddressableSettingObject>(AddressableSettingManager.AddressableSettingObjectDefaultPath);
 
             
             obj.templateName = SessionState.GetString(ScriptReloadTracker.HoldTemplateName, "");
