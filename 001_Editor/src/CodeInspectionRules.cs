@@ -136,8 +136,7 @@ public class CodeInspectionRules
     /// </summary>
     public static List<InspectionRule> GetRules()
     {
-        var rules = ParseRulesFromJson(rulesJson);
-        return rules;
+        return ParseRulesFromJson(rulesJson);
     }
 
     /// <summary>
