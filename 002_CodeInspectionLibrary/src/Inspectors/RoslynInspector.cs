@@ -85,11 +85,7 @@ namespace CodeInspection.Library.Inspectors
             }
 
             // 其他規則比對每一行
-            var lines = new List<(int, string)>();
-            foreach (var line in blanked.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None))
-            {
-                lines.Add((sourceLines[lines.Count].Start, line));
-            }
+            var lines = sourceLines.Select(line => (line.Start, blanked.Substring(line.Start, line.Span.Length))).ToList();
 
             // 違規記在比對到的那一行，每行每條規則只記一次
             var found = new SortedSet<(int line, int rule)>();
